@@ -10,7 +10,6 @@ using Microsoft.Extensions.Primitives;
 using System.Net.Http.Headers;
 using GALLANIX.WebServer.Handlers;
 using AppTask = AppMsg.CVXmlTask;
-using AppMsg = AppMsg.CVXmlMessage;
 using TaskMgr = GALLANIX.Core.TaskManager.TaskMgr;
 
 namespace GALLANIX.WebServer.Controllers
