@@ -81,8 +81,7 @@ namespace CVWebControllerEmailTemplate.Tests
         [Fact]
         public async Task PreviewFillsInTheTokens()
         {
-            ApiMsg.GenerateEmailTemplatePreviewResponse response = await Read<ApiMsg.GenerateEmailTemplatePreviewResponse>("POST", "/Email/Action/GeneratePreview", request);
-            Assert.Equal("Hi John Smith", response.template.subject);
+            Assert.Equal("Hi John Smith", (await Read<ApiMsg.GenerateEmailTemplatePreviewResponse>("POST", "/Email/Action/GeneratePreview", request)).template.subject);
         }
 
         [Fact]
