@@ -1,12 +1,5 @@
-// Stand-ins for the larger program's types that the controller's aliases name.
+// Stand-in for the larger program's list property levels that the controller names.
 namespace AppMsg
 {
     public enum ListPropertyLevels { DisplayDefaultProperties, DisplayAllProperties }
-
-    public class CVXmlTask { }
-}
-
-namespace GALLANIX.Core.TaskManager
-{
-    public class TaskMgr { }
 }

@@ -9,8 +9,6 @@ using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.Extensions.Primitives;
 using System.Net.Http.Headers;
 using GALLANIX.WebServer.Handlers;
-using AppTask = AppMsg.CVXmlTask;
-using TaskMgr = GALLANIX.Core.TaskManager.TaskMgr;
 
 namespace GALLANIX.WebServer.Controllers
 {
